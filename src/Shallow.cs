@@ -112,9 +112,9 @@ namespace Shallow
         /// </summary>
         static int Main(string[] args)
         {
-            var options = new Options();
+            var options = (Parser.Default.ParseArguments<Options>(args) as Parsed<Options>)?.Value;
 
-            if (Parser.Default.ParseArguments(args, options))
+            if (options != null)
             {
                 if (options.Verbose)
                 {
@@ -964,7 +964,7 @@ namespace Shallow
             /// <summary>
             /// Used as a divisor in all the tab rounding, so it must be above zero.
             /// </summary>
-            [Option("IndentSpacesPerTab", DefaultValue = 4)]
+            [Option("IndentSpacesPerTab", Default = 4)]
             public int IndentSpacesPerTab { get; set; }
 
             [Option("DontUseTabs")]
@@ -978,13 +978,13 @@ namespace Shallow
             /// <summary>
             /// Parameter alignment runs only when this is above zero.
             /// </summary>
-            [Option("SpacesBeforeParameters", DefaultValue = 8)]
+            [Option("SpacesBeforeParameters", Default = 8)]
             public int SpacesBeforeParameters { get; set; }
 
-            [Option("MinimumIndent", DefaultValue = 1)]
+            [Option("MinimumIndent", Default = 1)]
             public int MinimumIndent { get; set; }
 
-            [Option("IndentRequireOneSpaceAfterLabel", DefaultValue = false)]
+            [Option("IndentRequireOneSpaceAfterLabel", Default = false)]
             public bool IndentRequireOneSpaceAfterLabel { get; set; }
 
 
@@ -994,7 +994,7 @@ namespace Shallow
 
 
 
-            [Option('v', "Verbose", DefaultValue = false,
+            [Option('v', "Verbose", Default = false,
               HelpText = "Prints all messages to standard output.")]
             public bool Verbose { get; set; }
 
@@ -1033,17 +1033,6 @@ namespace Shallow
               HelpText = "Allows certain operations that may break code (Specifically: Newline after label or local label may break code or data is auto aligned. If you use an assembler like vasm, it will warn if there is any auto alignment happening, so fix up all of those issues before using this function")]
             public bool AllowDangerousOperations { get; set; }
 
-
-
-            [ParserState]
-            public IParserState LastParserState { get; set; }
-
-            [HelpOption]
-            public string GetUsage()
-            {
-                return HelpText.AutoBuild(this,
-                  (HelpText current) => HelpText.DefaultParsingErrorsHandler(this, current), false);
-            }
         }
 
 
