@@ -406,7 +406,7 @@ namespace Shallow
                     groupAlignment = 0;
 
                     //Find the longest length before where we want to align
-                    for (int groupLinenumber = lineNumber + 1; groupLinenumber < lines.Count(); groupLinenumber++)
+                    for (int groupLinenumber = lineNumber; groupLinenumber < lines.Count(); groupLinenumber++)
                     {
                         string groupLine = RemoveCommentsAndReplaceStrings(lines[groupLinenumber], regexComment, regexString);
                         groupLine = ReplaceTabsWithSpaces(groupLine, options.IndentSpacesPerTab); //need to do this here as well to be accurate
@@ -500,7 +500,7 @@ namespace Shallow
                     groupAlignment = 0;
 
                     //Find the longest length before where we want to align
-                    for (int groupLinenumber = lineNumber + 1; groupLinenumber < lines.Count(); groupLinenumber++)
+                    for (int groupLinenumber = lineNumber; groupLinenumber < lines.Count(); groupLinenumber++)
                     {
                         string groupLine = RemoveCommentsAndReplaceStrings(lines[groupLinenumber], regexComment, regexString);
                         groupLine = ReplaceTabsWithSpaces(groupLine, options.IndentSpacesPerTab); //need to do this here as well to be accurate
@@ -630,7 +630,7 @@ namespace Shallow
                     groupAlignment = 0;
 
                     //Find the longest length before where we want to align
-                    for (int groupLinenumber = lineNumber + 1; groupLinenumber < lines.Count(); groupLinenumber++)
+                    for (int groupLinenumber = lineNumber; groupLinenumber < lines.Count(); groupLinenumber++)
                     {
                         string groupLine = ReplaceStringWithX(lines[groupLinenumber], regexString);
                         groupLine = ReplaceTabsWithSpaces(groupLine, options.IndentSpacesPerTab); //need to do this here as well to be accurate
