@@ -229,5 +229,31 @@ namespace Shallow.Tests
 
             Assert.Equal(new[] { "FOO=\t\t3", "BAR: equ\t1", ".loc=\t\t2" }, Read(file));
         }
+
+        [Fact]
+        public void AlignsEachGroupFromItsFirstLine()
+        {
+            string file = Write("a.s",
+                "LONGERNAME EQU 2",
+                "FOO EQU 1",
+                "* Code",
+                "\tmove.l\t#100000,d0\t; first",
+                "\trts\t; second",
+                "* Constants",
+                "SCREEN_WIDTH = 320",
+                "H = 256");
+
+            Run("-i", file, "--DontSaveChecksum");
+
+            Assert.Equal(new[] {
+                "LONGERNAME:\tequ\t2",
+                "FOO:\t\tequ\t1",
+                "* Code",
+                "\tmove.l\t#100000,d0\t; first",
+                "\trts\t\t\t\t\t; second",
+                "* Constants",
+                "SCREEN_WIDTH=\t320",
+                "H=\t\t\t\t256" }, Read(file));
+        }
     }
 }
