@@ -112,7 +112,7 @@ namespace Shallow
         /// </summary>
         static int Main(string[] args)
         {
-            var options = (Parser.Default.ParseArguments<Options>(args) as Parsed<Options>)?.Value;
+            var options = Parser.Default.ParseArguments<Options>(args).Value;
 
             if (options != null)
             {
