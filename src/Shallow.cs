@@ -356,8 +356,8 @@ namespace Shallow
             {
                 string line = RemoveCommentsAndReplaceStrings(lines[lineNumber], regexComment, regexString);
 
-                MatchCollection majorities = regexKeywords.Matches(line);
-                foreach (Match m in majorities)
+                MatchCollection matches = regexKeywords.Matches(line);
+                foreach (Match m in matches)
                 {
                     // Replacing a span with its lowercase form of the same length keeps the later
                     // match indices valid.
@@ -837,8 +837,8 @@ namespace Shallow
         /// </summary>
         static string ReplaceStringWithX(string line, Regex regexString)
         {
-            MatchCollection majorities = regexString.Matches(line);
-            foreach (Match m in majorities)
+            MatchCollection matches = regexString.Matches(line);
+            foreach (Match m in matches)
             {
                 line = line.Remove(m.Index, m.Length);
                 line = line.Insert(m.Index, new string('x', m.Length));
