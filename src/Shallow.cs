@@ -92,9 +92,9 @@ namespace Shallow
         /// Lookbehind that requires a label, plus optional spaces, from the start of the line, so
         /// regexEqualKeyword only matches an '=' that directly follows a label.
         /// </summary>
-        static string regexStringLookaheadForLabel = @"(?<= (?:" + regexStringLabel + " | " + regexStringLocalLabel + @") \s*)";
+        static string regexStringLookbehindForLabel = @"(?<= (?:" + regexStringLabel + " | " + regexStringLocalLabel + @") \s*)";
 
-        static string equalKeywordString = regexStringLookaheadForLabel + @"\=";
+        static string equalKeywordString = regexStringLookbehindForLabel + @"\=";
         static Regex regexEqualKeyword = new Regex(equalKeywordString, regexOptions);
 
         static Regex regexGroupAlignKeywords = new Regex(groupAlignKeywordsString, regexOptions);
