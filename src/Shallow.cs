@@ -792,8 +792,8 @@ namespace Shallow
                     else
                     {
                         // only keep a separating space when the rest of the line starts like a name
-                        Regex regexLabelAtBeginningOfLine = new Regex(@"^[0-9a-zA-Z_\\]");
-                        if (!regexLabelAtBeginningOfLine.IsMatch(lineAfterLabel))
+                        Regex regexNameAtBeginningOfLine = new Regex(@"^[0-9a-zA-Z_\\]");
+                        if (!regexNameAtBeginningOfLine.IsMatch(lineAfterLabel))
                         {
                             whiteSpaceToInsertBeforeIndent = "";
                         }
