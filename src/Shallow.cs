@@ -321,11 +321,9 @@ namespace Shallow
             }
 
             //only save if file changed
-            List<string> linesModifiedJustForSaveIfChangedCheck = new List<string>();
-            linesModifiedJustForSaveIfChangedCheck.AddRange(linesOriginal);
             // The file is rewritten only when the formatted lines, including any new checksum
             // line, differ from the original, or when the output goes to a different path.
-            if (!linesModifiedJustForSaveIfChangedCheck.SequenceEqual(lines) || inputFile != outputFile)
+            if (!linesOriginal.SequenceEqual(lines) || inputFile != outputFile)
             {
                 if (options.Verbose)
                 {
