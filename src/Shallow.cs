@@ -703,11 +703,11 @@ namespace Shallow
 
         }
 
-            /// <summary>
-            /// Sets each line's leading whitespace from the current nesting depth. End keywords
-            /// outdent the same line; begin keywords indent from the next line on.
-            /// </summary>
-            static void ReIndent(Options options, List<string> lines, Regex regexComment, Regex regexString, Regex regexWhiteSpaceAtBeginningOfLine, Regex regexBeginIndent, Regex regexEndIndent, Regex regexLabel, Regex regexEqualKeyword)
+        /// <summary>
+        /// Sets each line's leading whitespace from the current nesting depth. End keywords
+        /// outdent the same line; begin keywords indent from the next line on.
+        /// </summary>
+        static void ReIndent(Options options, List<string> lines, Regex regexComment, Regex regexString, Regex regexWhiteSpaceAtBeginningOfLine, Regex regexBeginIndent, Regex regexEndIndent, Regex regexLabel, Regex regexEqualKeyword)
         {
             int currentIndent = options.MinimumIndent;
 
