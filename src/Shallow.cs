@@ -5,7 +5,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.IO;
 using CommandLine;
-using CommandLine.Text;
 using System.Threading.Tasks;
 
 namespace Shallow
